@@ -48,7 +48,7 @@ namespace SmelterGrateFire
         {
             // Restores the lights before unpatching. After that the components are disabled so
             // their own callbacks stop tinting.
-            OnDisable(); harmony?.UnpatchSelf(); if (instance == this) instance = null;
+            OnDisable(); harmony?.UnpatchAll(Id); if (instance == this) instance = null;
             foreach (SmelterLightColor item in SmelterLightColor.Live.ToArray()) if (item != null) item.enabled = false;
             ColorChooser chooser = GetComponent<ColorChooser>();
             if (chooser != null) Destroy(chooser);
