@@ -187,18 +187,17 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public int handle { get; internal set; }
-        public string name { get; internal set; }
     }
 
     public static class SceneManager
     {
-        static Scene active = new Scene { handle = 1, name = "start" };
+        static Scene active = new Scene { handle = 1 };
         public static event Action<Scene, Scene> activeSceneChanged;
         public static Scene GetActiveScene() => active;
         public static void LoadScene(string name)
         {
             Scene old = active;
-            active = new Scene { handle = old.handle + 1, name = name };
+            active = new Scene { handle = old.handle + 1 };
             activeSceneChanged?.Invoke(old, active);
         }
     }
