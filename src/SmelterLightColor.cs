@@ -10,12 +10,11 @@ namespace SmelterGrateFire
     public sealed class SmelterLightColor : MonoBehaviour
     {
         /// <summary>
-        /// The index into this array matches the index into entries, so the two arrays must stay
-        /// the same length.
+        /// The index into this array matches the index into entries.
         /// </summary>
         private static readonly string[] Names = { "Point light", "Point light (1)" };
         internal static readonly HashSet<SmelterLightColor> Live = new HashSet<SmelterLightColor>();
-        private readonly Entry[] entries = new Entry[2];
+        private readonly Entry[] entries = new Entry[Names.Length];
         private Smelter owner;
         private bool initialized;
         private float nextCheck;
