@@ -36,8 +36,8 @@ namespace SmelterGrateFire
         /// An empty or unparsable setting both give null, which means the original look.
         /// </summary>
         internal Color? Selection => string.IsNullOrEmpty(saved.Value)
-            ? (Color?)null
-            : ColorUtility.TryParseHtmlString(saved.Value, out var c) ? c : (Color?)null;
+            ? null
+            : ColorUtility.TryParseHtmlString(saved.Value, out var c) ? c : null;
 
         void SceneChanged(Scene a, Scene b) { Close(); }
 
