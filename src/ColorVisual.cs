@@ -12,7 +12,7 @@ namespace SmelterGrateFire
         sealed class Target
         {
             public ParticleSystem System;
-            public bool Flame;
+            public bool OverLifetime;
             public GradientColorKey[] Colors;
             public GradientAlphaKey[] Alphas;
             public GradientMode Mode;
@@ -50,12 +50,10 @@ namespace SmelterGrateFire
                 if ((flame || smoke) && system.colorOverLifetime.enabled
                     && system.colorOverLifetime.color.mode == ParticleSystemGradientMode.Gradient) {
                     var gradient = system.colorOverLifetime.color.gradient;
-                    // Smoke is also stored with Flame = true, because it uses the same
-                    // color-over-lifetime path.
-                    targets.Add(new Target { System = system, Flame = true, Colors = gradient.colorKeys, Alphas = gradient.alphaKeys, Mode = gradient.mode });
+                    targets.Add(new Target { System = system, OverLifetime = true, Colors = gradient.colorKeys, Alphas = gradient.alphaKeys, Mode = gradient.mode });
                 } else if (ash && !system.colorOverLifetime.enabled
                     && system.main.startColor.mode == ParticleSystemGradientMode.Color) {
-                    targets.Add(new Target { System = system, Flame = false, Start = system.main.startColor.color });
+                    targets.Add(new Target { System = system, OverLifetime = false, Start = system.main.startColor.color });
                 }
             }
             foreach (var renderer in enabled.GetComponentsInChildren<MeshRenderer>(true)) {
@@ -82,16 +80,16 @@ namespace SmelterGrateFire
             foreach (var system in GetComponentsInChildren<ParticleSystem>(true)) {
                 var material = system.GetComponent<ParticleSystemRenderer>()?.sharedMaterial;
                 if (material == null) continue;
-                var flame = (system.name == "smoke" && material.name == "smoke"
+                var effect = (system.name == "smoke" && material.name == "smoke"
                         && material.shader.name == "Lux Lit Particles/ Bumped")
                     || (system.name == "fire" && material.name == "flameball_flipbook_gradient"
                         && material.shader.name == "Custom/Gradient Mapped Particle (Unlit)")
                     || (system.name == "cinders" && material.name == "flame_small"
                         && material.shader.name == "Legacy Shaders/Particles/Additive");
-                if (flame && system.colorOverLifetime.enabled
+                if (effect && system.colorOverLifetime.enabled
                     && system.colorOverLifetime.color.mode == ParticleSystemGradientMode.Gradient) {
                     var gradient = system.colorOverLifetime.color.gradient;
-                    targets.Add(new Target { System = system, Flame = true, Colors = gradient.colorKeys, Alphas = gradient.alphaKeys, Mode = gradient.mode });
+                    targets.Add(new Target { System = system, OverLifetime = true, Colors = gradient.colorKeys, Alphas = gradient.alphaKeys, Mode = gradient.mode });
                 }
             }
             Live.Add(this);
@@ -124,7 +122,7 @@ namespace SmelterGrateFire
             }
             foreach (var target in targets) {
                 if (target.System == null) continue;
-                if (target.Flame) {
+                if (target.OverLifetime) {
                     var module = target.System.colorOverLifetime;
                     // The stored keys are cloned so the originals stay untouched. With a null
                     // color the clone rebuilds the original gradient.
