@@ -19,7 +19,7 @@ namespace SmelterGrateFire
         /// Stays false when Awake returned early on a headless graphics device, so no tint or
         /// visual is applied there.
         /// </summary>
-        internal static bool IsLightingActive { get { return instance != null && instance.isActiveAndEnabled; } }
+        internal static bool IsActive { get { return instance != null && instance.isActiveAndEnabled; } }
         internal static Color? SelectedColor { get { return ColorChooser.Instance?.Selection; } }
         private void Awake()
         {

@@ -77,7 +77,7 @@ namespace SmelterGrateFire
             Reconcile();
             // A disabled component or a disabled plugin counts as no selection, so every light
             // goes back to its original colour.
-            if (!isActiveAndEnabled || !Plugin.IsLightingActive) selected = null;
+            if (!isActiveAndEnabled || !Plugin.IsActive) selected = null;
             for (int i = 0; i < entries.Length; i++)
             {
                 Entry entry = entries[i];
