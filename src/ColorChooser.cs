@@ -39,7 +39,7 @@ namespace SmelterGrateFire
             ? null
             : ColorUtility.TryParseHtmlString(saved.Value, out var c) ? c : null;
 
-        void SceneChanged(Scene a, Scene b) { Close(); }
+        void SceneChanged(Scene previous, Scene next) { Close(); }
 
         void Update()
         {
