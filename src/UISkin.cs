@@ -44,12 +44,12 @@ namespace SmelterGrateFire
                     if (read == 0) throw new InvalidOperationException("Incomplete embedded artwork");
                     total += read;
                 }
-                Texture2D value = new Texture2D(2, 2, TextureFormat.RGBA32, false) { hideFlags = HideFlags.HideAndDontSave, filterMode = FilterMode.Bilinear, wrapMode = TextureWrapMode.Clamp };
+                Texture2D texture = new Texture2D(2, 2, TextureFormat.RGBA32, false) { hideFlags = HideFlags.HideAndDontSave, filterMode = FilterMode.Bilinear, wrapMode = TextureWrapMode.Clamp };
                 // Each texture is recorded before decoding, so a texture that fails to decode is
                 // still destroyed by Dispose.
-                textures.Add(value);
-                if (!LoadPng(value, bytes, true)) throw new InvalidOperationException("Invalid embedded artwork: " + name);
-                return value;
+                textures.Add(texture);
+                if (!LoadPng(texture, bytes, true)) throw new InvalidOperationException("Invalid embedded artwork: " + name);
+                return texture;
             }
         }
 
