@@ -146,10 +146,10 @@ namespace SmelterGrateFire
             var e = Event.current; var p = Event.current.mousePosition;
             // Fixed hints keep the control IDs stable between the Layout and Repaint passes, so
             // hotControl keeps tracking the drag.
-            var active = GUIUtility.GetControlID(21325, FocusType.Passive, wheelRect);
-            if (e.type == EventType.MouseDown && e.button == 0 && wheelRect.Contains(p)) { GUIUtility.hotControl = active; Pick(p, wheelRect); e.Use(); }
-            if (e.type == EventType.MouseDrag && GUIUtility.hotControl == active) { Pick(p, wheelRect); e.Use(); }
-            if (e.type == EventType.MouseUp && GUIUtility.hotControl == active) { GUIUtility.hotControl = 0; e.Use(); }
+            var wheelControl = GUIUtility.GetControlID(21325, FocusType.Passive, wheelRect);
+            if (e.type == EventType.MouseDown && e.button == 0 && wheelRect.Contains(p)) { GUIUtility.hotControl = wheelControl; Pick(p, wheelRect); e.Use(); }
+            if (e.type == EventType.MouseDrag && GUIUtility.hotControl == wheelControl) { Pick(p, wheelRect); e.Use(); }
+            if (e.type == EventType.MouseUp && GUIUtility.hotControl == wheelControl) { GUIUtility.hotControl = 0; e.Use(); }
             // The marker is placed with the same angle convention as Pick, with y flipped because
             // GUI y points down. The radius of 118 matches the 0.492 × 240 used in Pick.
             var a = hue * 2f * Mathf.PI;
@@ -167,12 +167,12 @@ namespace SmelterGrateFire
 
             skin.Text("Brightness", new Rect(395 + 50, 347, 275, 32), 28, gold, false);
             var slider = new Rect(395 + 50, 377 + 11, 275, 44);
-            var drag = GUIUtility.GetControlID(21326, FocusType.Passive, slider);
+            var sliderControl = GUIUtility.GetControlID(21326, FocusType.Passive, slider);
             // Brightness is kept in the range 0.05 to 1, so the slider cannot pick pure black. The
             // 18-pixel insets keep the track ends where the knob sits.
-            if (e.type == EventType.MouseDown && e.button == 0 && slider.Contains(p)) { GUIUtility.hotControl = drag; value = Mathf.Lerp(.05f, 1f, Mathf.InverseLerp(slider.x + 18, slider.xMax - 18, p.x)); e.Use(); }
-            if (e.type == EventType.MouseDrag && GUIUtility.hotControl == drag) { value = Mathf.Lerp(.05f, 1f, Mathf.InverseLerp(slider.x + 18, slider.xMax - 18, p.x)); e.Use(); }
-            if (e.type == EventType.MouseUp && GUIUtility.hotControl == drag) { GUIUtility.hotControl = 0; e.Use(); }
+            if (e.type == EventType.MouseDown && e.button == 0 && slider.Contains(p)) { GUIUtility.hotControl = sliderControl; value = Mathf.Lerp(.05f, 1f, Mathf.InverseLerp(slider.x + 18, slider.xMax - 18, p.x)); e.Use(); }
+            if (e.type == EventType.MouseDrag && GUIUtility.hotControl == sliderControl) { value = Mathf.Lerp(.05f, 1f, Mathf.InverseLerp(slider.x + 18, slider.xMax - 18, p.x)); e.Use(); }
+            if (e.type == EventType.MouseUp && GUIUtility.hotControl == sliderControl) { GUIUtility.hotControl = 0; e.Use(); }
             UISkin.Slice(skin.Slider, new Rect(395 + 50, 389 + 10, 275, 23), new Rect(33, 111, 2107, 178), 220);
             var knob = Mathf.Lerp(slider.x + 18, slider.xMax - 18, Mathf.InverseLerp(.05f, 1f, value));
             UISkin.Region(skin.Slider, new Rect(knob - 10, 377 + 11, 20, 44), new Rect(1005, 315, 165, 350));
