@@ -7,7 +7,7 @@ using Xunit;
 
 namespace SmelterGrateFire.Tests
 {
-    /// <summary>One test for each job of ../shared/JOBS.md, in its order.</summary>
+    /// <summary>One test for each job of the plug-in, from its start to its artwork.</summary>
     public class JobTests : Host
     {
         static readonly Color Flame = new Color(1f, 0.6f, 0.2f), Ash = new Color(1f, 0.55f, 0.2f, 0.8f), Lamp = new Color(1f, 0.62f, 0.3f);
